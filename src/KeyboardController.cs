@@ -1,7 +1,5 @@
 using DarkTonic.MasterAudio;
-using SkinnedLineRenderer;
 using UnityEngine;
-using Zios.Outline;
 using DG.Tweening;
 /// <summary>
 /// Shows a hand-and-click feedback animation when the direction key is pressed, if both graphics

@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a tween eases with a DOTween Ease or with an AnimationCurve.
+/// </summary>
+public enum EaseType
+{
+    Ease,
+    AnimationCurve
+}

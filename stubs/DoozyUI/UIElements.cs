@@ -1,0 +1,61 @@
+// Stand-in for DoozyUI's UIButton and UIElement (DoozyUI): a button's game events, sent when the host
+// clicks it, and an element that shows and hides, telling its listeners when shown.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace DoozyUI
+{
+    public class UIButton : MonoBehaviour
+    {
+        public enum ButtonActionType { OnClick, OnPointerEnter, OnPointerExit, OnPointerDown, OnPointerUp, OnDoubleClick, OnLongClick }
+
+        public List<string> onClickGameEvents = new List<string>();
+        readonly Dictionary<ButtonActionType, List<string>> otherGameEvents = new Dictionary<ButtonActionType, List<string>>();
+
+        public void AddGameEvent(string gameEvent, ButtonActionType actionType)
+        {
+            if (string.IsNullOrEmpty(gameEvent)) return;
+            if (actionType == ButtonActionType.OnClick)
+            {
+                onClickGameEvents.Add(gameEvent);
+                return;
+            }
+            if (!otherGameEvents.TryGetValue(actionType, out var list)) otherGameEvents[actionType] = list = new List<string>();
+            list.Add(gameEvent);
+        }
+
+        /// <summary>For the host: a click, which sends each OnClick game event. A hidden button takes no clicks.</summary>
+        public void Click()
+        {
+            if (!isActiveAndEnabled)
+            {
+                Console.WriteLine("click ignored: " + name + " is not active");
+                return;
+            }
+            foreach (var gameEvent in onClickGameEvents.ToList()) UIManager.SendGameEvent(gameEvent);
+        }
+    }
+
+    public class UIElement : MonoBehaviour
+    {
+        public bool isVisible;
+        public UnityEvent OnInAnimationsFinish = new UnityEvent();
+
+        /// <summary>Activates the element; its in-animations finish at once.</summary>
+        public void Show()
+        {
+            gameObject.SetActive(true);
+            isVisible = true;
+            OnInAnimationsFinish.Invoke();
+        }
+
+        public void Hide()
+        {
+            isVisible = false;
+            gameObject.SetActive(false);
+        }
+    }
+}
