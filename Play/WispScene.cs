@@ -134,7 +134,7 @@ public static class WispScene
         var connectivity = Child(game, "ConnectivityManager").AddComponent<ConnectivityManager>();
         connectivity.leaderboardManager = leaderboards;
         Child(game, "AdManager").AddComponent<AdManager>();
-        Child(game, "GameplayManager").AddComponent<GameplayManager>();
+        Child(game, "GameplayManager").AddComponent<GameplayManager>().advanceToNextSocketEffect = advance;
 
         // The coin shop's IAP buttons, one a pack, reporting to ConnectivityManager.
         foreach (var productId in CoinPacks)

@@ -18,6 +18,7 @@ public class GameplayManager : MonoBehaviour
     public Wisp wisp;
     [HideInInspector]
     public GameModes gameMode;
+    public AdvanceToNextSocketEffect advanceToNextSocketEffect;
     public enum GameModes
     {
         Arcade,
@@ -431,6 +432,8 @@ public class GameplayManager : MonoBehaviour
     public void WispFinishedMovement()
     {
         EzDataManager.Instance.currentScore++;
+        UpdateCurrentScoreText();
+        advanceToNextSocketEffect.ExecuteEffect();
         sockets.Dequeue();
         if (sockets.Count == 1)
         {

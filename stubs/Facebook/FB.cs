@@ -44,6 +44,11 @@ namespace Facebook.Unity
         private static readonly Dictionary<string, string> grantedTokens = new Dictionary<string, string>();
         private static readonly Random random = new Random();
 
+        static FB()
+        {
+            UnityEngine.Engine.Cleared += Reset;
+        }
+
         public static bool IsInitialized { get; private set; }
 
         public static bool IsLoggedIn
@@ -83,7 +88,7 @@ namespace Facebook.Unity
             callback?.Invoke(result);
         }
 
-        // For the host: an app restart forgets init and the current login.
+        // On quit (an app restart) it forgets init and the current login.
         public static void Reset()
         {
             IsInitialized = false;

@@ -118,12 +118,17 @@ namespace PlayFab
     {
         private static string sessionPlayFabId;
 
+        static PlayFabClientAPI()
+        {
+            UnityEngine.Engine.Cleared += ForgetAllCredentials;
+        }
+
         public static bool IsClientLoggedIn()
         {
             return Session() != null;
         }
 
-        // For the host: an app restart; the client forgets its login, the accounts stay on the server.
+        // On quit (an app restart) the client forgets its login, the accounts stay on the server.
         public static void ForgetAllCredentials()
         {
             sessionPlayFabId = null;
