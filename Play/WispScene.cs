@@ -80,7 +80,7 @@ public static class WispScene
         colorSetter.targetTexts = new List<Text> { data.CurrentScore.GetComponent<Text>(), data.CurrentLevel.GetComponent<Text>() };
         colorSetter.targetImages = new List<Image> { pickupPearlImage };
         colorSetter.targetParticleSystems = new List<ParticleSystem> { data.UIPearlEffect };
-        colorSetter.targetSpriteRenderers = new List<SpriteRenderer>();
+        colorSetter.targetSpriteRenderers = new List<SpriteRenderer> { Child(colorSetter.gameObject, "WispGlow").AddComponent<SpriteRenderer>() };
 
         var keyboard = Child(canvas, "KeyboardController").AddComponent<KeyboardController>();
         keyboard.showHandClickEffect = true;
