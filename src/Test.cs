@@ -21,9 +21,9 @@ public class Test : MonoBehaviour
             {
                 sum += results[i];
             }
-            // Integer division runs before the cast, so the printed average is truncated, e.g.
-            // 2519/100 prints 25.
-            print("med: " + (float)(sum/results.Count)+" : "+ results.Count+" measurements");
+            // The sum is cast before the division, so the printed average keeps its fraction, e.g.
+            // 2519/100 prints 25.19.
+            print("med: " + (float)sum/results.Count+" : "+ results.Count+" measurements");
         }
     }
 

@@ -10,7 +10,7 @@ namespace Ez.DataManager
     {
         [Header("Settings")]
         public string PlayFabGameID = "WISP";
-        public string PrivacyPolicyLink = string.Empty;
+        public string PrivacyPolicyLink = "https://www.example.com/wispdreamdive/privacy-policy";
         public int MinGamesBetweenAds = 3;
         public int MinScoreBetweenAds = 100;
         public int AdValue = 10;
