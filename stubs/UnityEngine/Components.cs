@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger = true;
 
         internal virtual Vector2 HalfSize => Vector2.zero;
 
@@ -35,7 +34,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
         internal override Vector2 HalfSize => Scaled(size * 0.5f);
     }
 
@@ -67,9 +66,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
 
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera");
 
         float HalfWidth => orthographicSize * Screen.width / Screen.height;
 

@@ -117,8 +117,6 @@ namespace UnityEngine
         /// <summary>Runs an action after the given real seconds of frames (the stand-ins' own delays).</summary>
         public static void After(float seconds, Action action) => After(seconds, action, false);
 
-        internal static void CancelTimers(Object owner) => timers.RemoveAll(t => ReferenceEquals(t.owner, owner));
-
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             var c = new Coroutine { owner = owner, routine = routine };
@@ -145,13 +143,7 @@ namespace UnityEngine
                 more = false;
             }
             if (!more) { coroutines.Remove(c); return; }
-            c.realtime = c.routine.Current is WaitForSecondsRealtime;
-            c.resumeAt = c.routine.Current switch
-            {
-                WaitForSecondsRealtime w => Time.unscaledTime + w.seconds,
-                WaitForSeconds w => Time.time + w.seconds,
-                _ => 0
-            };
+            c.resumeAt = c.routine.Current is WaitForSecondsRealtime w ? Time.unscaledTime + w.seconds : 0;
         }
         #endregion
 
@@ -180,7 +172,7 @@ namespace UnityEngine
             foreach (var c in coroutines.ToList())
             {
                 if (c.owner == null || !c.owner.gameObject.activeInHierarchy) { coroutines.Remove(c); continue; }
-                if ((c.realtime ? Time.unscaledTime : Time.time) >= c.resumeAt) Step(c);
+                if (Time.unscaledTime >= c.resumeAt) Step(c);
             }
             GUI.BeginFrame();
             foreach (var b in Live()) if (b.isActiveAndEnabled) Send(b, "OnGUI", null);
@@ -259,7 +251,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static int frameCount { get; private set; }
 
         internal static void Advance()
         {
@@ -267,7 +258,6 @@ namespace UnityEngine
             deltaTime = Engine.FrameTime * timeScale;
             time += deltaTime;
             unscaledTime += unscaledDeltaTime;
-            frameCount++;
         }
     }
 
@@ -309,7 +299,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("warning: " + message);
 
         public static void LogError(object message)
         {
