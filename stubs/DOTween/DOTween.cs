@@ -8,13 +8,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease
-    {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce, Flash, InFlash, OutFlash, InOutFlash
-    }
+    public enum Ease { Linear, OutQuad, InOutSine, InCirc, InOutCirc, OutExpo, InOutExpo, InBack, OutBack, InOutElastic }
 
     public enum LoopType { Restart, Yoyo, Incremental }
 

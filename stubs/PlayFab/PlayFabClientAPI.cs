@@ -14,29 +14,9 @@ namespace PlayFab
         public static string TitleId;
     }
 
-    public enum PlayFabErrorCode
-    {
-        Unknown,
-        InvalidParams,
-        InvalidEmailAddress,
-        InvalidPassword,
-        EmailAddressNotAvailable,
-        InvalidEmailOrPassword,
-        InvalidFacebookToken,
-        AccountNotFound,
-        NotAuthenticated
-    }
-
     public class PlayFabError
     {
-        public int HttpCode;
-        public PlayFabErrorCode Error;
         public string ErrorMessage;
-
-        public string GenerateErrorReport()
-        {
-            return Error + " (" + HttpCode + "): " + ErrorMessage;
-        }
     }
 
     // The server side: accounts, their data and statistics. Reset empties it (for tests).
@@ -106,11 +86,8 @@ namespace PlayFab
 
     internal sealed class PlayFabFailure : Exception
     {
-        public readonly PlayFabErrorCode Code;
-
-        public PlayFabFailure(PlayFabErrorCode code, string message) : base(message)
+        public PlayFabFailure(string message) : base(message)
         {
-            Code = code;
         }
     }
 
@@ -142,15 +119,15 @@ namespace PlayFab
                 string password = request?.Password;
                 if (!LooksLikeEmail(email))
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidEmailAddress, "Invalid email address");
+                    throw new PlayFabFailure("Invalid email address");
                 }
                 if (password == null || password.Length < 6 || password.Length > 100)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidPassword, "Password must be between 6 and 100 characters.");
+                    throw new PlayFabFailure("Password must be between 6 and 100 characters.");
                 }
                 if (PlayFabServerStandIn.ByEmail(email) != null)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.EmailAddressNotAvailable, "Email address not available");
+                    throw new PlayFabFailure("Email address not available");
                 }
                 var account = PlayFabServerStandIn.Create();
                 account.Email = email;
@@ -167,7 +144,7 @@ namespace PlayFab
                 var account = request?.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
                 if (account == null || account.Password != request.Password)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidEmailOrPassword, "Invalid email address or password");
+                    throw new PlayFabFailure("Invalid email address or password");
                 }
                 return LogIn(account, request.InfoRequestParameters);
             });
@@ -180,14 +157,14 @@ namespace PlayFab
                 string facebookUserId;
                 if (!FB.TryGetUserId(request?.AccessToken, out facebookUserId))
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidFacebookToken, "Invalid Facebook token");
+                    throw new PlayFabFailure("Invalid Facebook token");
                 }
                 var account = PlayFabServerStandIn.Accounts.FirstOrDefault(a => a.FacebookUserId == facebookUserId);
                 if (account == null)
                 {
                     if (request.CreateAccount != true)
                     {
-                        throw new PlayFabFailure(PlayFabErrorCode.AccountNotFound, "User not found");
+                        throw new PlayFabFailure("User not found");
                     }
                     account = PlayFabServerStandIn.Create();
                     account.FacebookUserId = facebookUserId;
@@ -203,7 +180,7 @@ namespace PlayFab
                 var account = request?.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
                 if (account == null)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidEmailAddress, "Invalid email address");
+                    throw new PlayFabFailure("Invalid email address");
                 }
                 Console.WriteLine("playfab: recovery e-mail sent to " + account.Email);
                 return new SendAccountRecoveryEmailResult();
@@ -252,7 +229,7 @@ namespace PlayFab
                 string name = request?.DisplayName;
                 if (name == null || name.Length < 3 || name.Length > 25)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidParams, "Display name must be between 3 and 25 characters.");
+                    throw new PlayFabFailure("Display name must be between 3 and 25 characters.");
                 }
                 Session().DisplayName = name;
                 return new UpdateUserTitleDisplayNameResult { DisplayName = name };
@@ -265,7 +242,7 @@ namespace PlayFab
             {
                 if (request?.Statistics == null || request.Statistics.Count == 0 || request.Statistics.Any(s => string.IsNullOrEmpty(s?.StatisticName)))
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
+                    throw new PlayFabFailure("Invalid input parameters");
                 }
                 var account = Session();
                 foreach (var update in request.Statistics)
@@ -356,14 +333,13 @@ namespace PlayFab
             {
                 if (needsLogin && Session() == null)
                 {
-                    throw new PlayFabFailure(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
+                    throw new PlayFabFailure("Must be logged in to call this method");
                 }
                 result = work();
             }
             catch (PlayFabFailure failure)
             {
-                int httpCode = failure.Code == PlayFabErrorCode.NotAuthenticated ? 401 : 400;
-                errorCallback?.Invoke(new PlayFabError { HttpCode = httpCode, Error = failure.Code, ErrorMessage = failure.Message });
+                errorCallback?.Invoke(new PlayFabError { ErrorMessage = failure.Message });
                 return;
             }
             resultCallback?.Invoke(result);
