@@ -91,7 +91,6 @@ public static class WispScene
 
         // Leaderboards: two panels, each with its scroller, arrows and the player's rank line.
         var leaderboards = Root("LeaderboardManager").AddComponent<LeaderboardManager>();
-        var leaderboardCell = LeaderboardCellPrefab();
         foreach (var mode in new[] { "Arcade", "Classic" })
         {
             var panel = Child(canvas, "Leaderboard" + mode + "Panel", rect: true);
@@ -105,12 +104,12 @@ public static class WispScene
             Text rank = Label(panel, mode + "PlayerRank", "?"), name = Label(panel, mode + "PlayerName", string.Empty), score = Label(panel, mode + "PlayerScore", "?");
             if (mode == "Arcade")
             {
-                (leaderboards.arcadeScroller, leaderboards.arcadeCellViewPrefab) = (scroller, leaderboardCell);
+                (leaderboards.arcadeScroller, leaderboards.arcadeCellViewPrefab) = (scroller, LeaderboardCellPrefab(mode, "Score"));
                 (leaderboards.arcadePlayerRank, leaderboards.arcadePlayerDisplayName, leaderboards.arcadePlayerScore) = (rank, name, score);
             }
             else
             {
-                (leaderboards.classicScroller, leaderboards.classicCellViewPrefab) = (scroller, leaderboardCell);
+                (leaderboards.classicScroller, leaderboards.classicCellViewPrefab) = (scroller, LeaderboardCellPrefab(mode, "Level"));
                 (leaderboards.classicPlayerRank, leaderboards.classicPlayerDisplayName, leaderboards.classicPlayerScore) = (rank, name, score);
             }
         }
@@ -357,13 +356,14 @@ public static class WispScene
         return cell;
     }
 
-    static EnhancedScrollerCellView LeaderboardCellPrefab()
+    /// <summary>A leaderboard row; the Classic board's shows a level where the Arcade one shows a score.</summary>
+    static EnhancedScrollerCellView LeaderboardCellPrefab(string mode, string scoreLabel)
     {
-        var g = Prefab("LeaderboardCell", rect: true);
+        var g = Prefab(mode + "LeaderboardCell", rect: true);
         var cell = g.AddComponent<LeaderboardCellView>();
         cell.RankText = Label(g, "Rank", string.Empty);
         cell.DisplayNameText = Label(g, "DisplayName", string.Empty);
-        cell.ScoreText = Label(g, "Score", string.Empty);
+        cell.ScoreText = Label(g, scoreLabel, string.Empty);
         Done(g);
         return cell;
     }

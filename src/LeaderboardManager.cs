@@ -108,9 +108,8 @@ public class LeaderboardManager : MonoBehaviour, IEnhancedScrollerDelegate
 
     public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
     {
-        // Both scrollers build cells from the arcade prefab; classicCellViewPrefab is not used
-        // here.
-        LeaderboardCellView cellView = scroller.GetCellView(arcadeCellViewPrefab) as LeaderboardCellView;
+        // Each scroller builds its cells from its own prefab.
+        LeaderboardCellView cellView = scroller.GetCellView(scroller == classicScroller ? classicCellViewPrefab : arcadeCellViewPrefab) as LeaderboardCellView;
         cellView.name = "Cell " + dataIndex.ToString();
         cellView.SetData(m_data[dataIndex]);
         return cellView;

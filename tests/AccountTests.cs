@@ -288,6 +288,7 @@ public class AccountTests
         Assert.EndsWith("event: Success\n", game.Run("event GetLeaderboardClassic"));
         Assert.Equal(new[] { "Cell 0: 1 Ann 8", "Cell 1: 2 Mia 4", "Cell 2: 3 Bob 2" }, Cells("ClassicScroller"));
         Assert.Equal("? Login to see your rank ?", RankLine("Classic"));
+        Assert.Equal("Level", Engine.Find("ClassicScroller").GetComponentInChildren<LeaderboardCellView>().ScoreText.name);
         Assert.Empty(Engine.Errors);
     }
 
