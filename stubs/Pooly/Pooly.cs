@@ -23,12 +23,7 @@ namespace Ez.Pooly
         {
             get
             {
-                if (instance == null)
-                {
-                    instance = Engine.Objects().OrderByDescending(g => g.activeInHierarchy)
-                        .Select(g => g.GetComponent<Pooly>()).FirstOrDefault(p => p != null)
-                        ?? new GameObject("Pooly").AddComponent<Pooly>();
-                }
+                if (instance == null) instance = QuickEngine.Common.SceneInstance<Pooly>.Find();
                 return instance;
             }
         }
