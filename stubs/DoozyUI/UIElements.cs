@@ -1,5 +1,5 @@
 // Stand-in for DoozyUI's UIButton and UIElement (DoozyUI): a button's game events, sent when the host
-// clicks it, and an element that shows and hides, telling its listeners when shown.
+// clicks it, and an element that shows, telling its listeners when shown.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,18 +13,10 @@ namespace DoozyUI
         public enum ButtonActionType { OnClick, OnPointerEnter, OnPointerExit, OnPointerDown, OnPointerUp, OnDoubleClick, OnLongClick }
 
         public List<string> onClickGameEvents = new List<string>();
-        readonly Dictionary<ButtonActionType, List<string>> otherGameEvents = new Dictionary<ButtonActionType, List<string>>();
 
         public void AddGameEvent(string gameEvent, ButtonActionType actionType)
         {
-            if (string.IsNullOrEmpty(gameEvent)) return;
-            if (actionType == ButtonActionType.OnClick)
-            {
-                onClickGameEvents.Add(gameEvent);
-                return;
-            }
-            if (!otherGameEvents.TryGetValue(actionType, out var list)) otherGameEvents[actionType] = list = new List<string>();
-            list.Add(gameEvent);
+            if (!string.IsNullOrEmpty(gameEvent) && actionType == ButtonActionType.OnClick) onClickGameEvents.Add(gameEvent);
         }
 
         /// <summary>For the host: a click, which sends each OnClick game event. A hidden button takes no clicks.</summary>
@@ -50,12 +42,6 @@ namespace DoozyUI
             gameObject.SetActive(true);
             isVisible = true;
             OnInAnimationsFinish.Invoke();
-        }
-
-        public void Hide()
-        {
-            isVisible = false;
-            gameObject.SetActive(false);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Pigeon Coop's trail renderers (PigeonCoopToolkit.Effects.Trails): holds the trail's colours
-// and emit state, and counts its clears.
+// and its emit state.
 using System;
 using UnityEngine;
 
@@ -17,13 +17,11 @@ namespace PigeonCoopToolkit.Effects.Trails
     {
         public PCTrailRendererData TrailData = new PCTrailRendererData();
         public bool Emit = true;
-        public int ClearCount;
 
         /// <summary>Drops the trail's points and sets whether it goes on emitting.</summary>
         public void ClearSystem(bool emitState)
         {
             Emit = emitState;
-            ClearCount++;
         }
     }
 

@@ -12,20 +12,19 @@ namespace Ez.Pooly
         public float minimumSpawnInterval = 1f;
         public float maximumSpawnInterval = 3f;
 
-        public bool IsSpawning { get; private set; }
-
+        bool spawning;
         float untilNext;
         readonly List<Transform> spawnedClones = new List<Transform>();
 
         public void StartSpawn()
         {
-            IsSpawning = true;
+            spawning = true;
             untilNext = NextInterval();
         }
 
         public void StopSpawn(bool despawnClones)
         {
-            IsSpawning = false;
+            spawning = false;
             if (!despawnClones) return;
             foreach (var clone in spawnedClones) Pooly.Despawn(clone);
             spawnedClones.Clear();
@@ -35,7 +34,7 @@ namespace Ez.Pooly
 
         void Update()
         {
-            if (!IsSpawning) return;
+            if (!spawning) return;
             untilNext -= Time.deltaTime;
             if (untilNext > 0f) return;
             untilNext = NextInterval();
