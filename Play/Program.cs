@@ -68,12 +68,17 @@ public static class Program
                 case "resume": Engine.SendToAll("OnApplicationPause", false); break;
                 case "focus": Engine.SendToAll("OnApplicationFocus", rest == "on"); break;
                 case "restart": Engine.Quit(); Start(); break;
+                case "labels": GUI.Labels.ForEach(label => Console.WriteLine("label: " + label)); break;
+                case "theme":
+                    if (int.TryParse(rest, out int index)) ThemeManager.Instance.SetTheme(index);
+                    else ThemeManager.Instance.SetTheme(rest);
+                    break;
                 case "inspect": Inspect(rest); break;
                 case "quit": Engine.Quit(); return false;
                 default: Console.WriteLine("unknown command: " + words[0]); break;
             }
         }
-        catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException)
+        catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
         {
             Console.WriteLine("cannot do '" + command + "': " + e.Message);
         }

@@ -10,7 +10,7 @@ namespace Ez.DataManager
     {
         [Header("Settings")]
         public string PlayFabGameID = "WISP";
-        public string PrivacyPolicyLink = "https://www.example.com/wispdreamdive/privacy-policy";
+        public string PrivacyPolicyLink = "https://www.example.com/privacy-policy";
         public int MinGamesBetweenAds = 3;
         public int MinScoreBetweenAds = 100;
         public int AdValue = 10;
