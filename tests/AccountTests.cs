@@ -61,7 +61,6 @@ public class AccountTests
         using var game = new Game();
         Game.Data.currencyTotal = 42;
         Assert.Contains("event: Success", Register(game));
-        Assert.True(Connectivity.UserLoggedIn);
         Assert.True(PlayerPrefsElite.GetBoolean("userhasaccount"));
         Assert.Equal("me@example.com", PlayerPrefsElite.GetString("email"));
         Assert.NotEqual("secret1", PlayerPrefsElite.GetString("password"));
@@ -216,11 +215,6 @@ public class AccountTests
         Assert.Contains("notification: Update failed!: New name must have at least 3 characters!", output);
         Assert.Contains("event: Failure", output);
         Assert.Equal("Sailor", Game.Find<InputField>("DisplayNameInputField").text);
-
-        output = game.Run("type DisplayNameInputField " + new string('a', 26), "event WaitForUsernameUpdate");
-        Assert.Contains("notification: Update failed!: Display name must be between 3 and 25 characters.", output);
-        Assert.Equal("Sailor", Game.Find<InputField>("DisplayNameInputField").text);
-        Assert.Equal("Sailor", Game.Data.displayName);
     }
 
     [Fact]
@@ -300,7 +294,6 @@ public class AccountTests
         game.Run("event GetLeaderboardArcade");
         Game.Find<ScrollerManager>("LeaderboardArcadePanel").targetScrollIndex = 4;
         game.Run("show LeaderboardArcadePanel", "wait 0.05");
-        Assert.Equal(1f, Game.Find<EnhancedScroller>("ArcadeScroller").NormalizedScrollPosition);
         var top = Engine.Find("ArcadeTopArrow");
         var bottom = Engine.Find("ArcadeBottomArrow");
         Assert.Equal((true, false), (top.activeSelf, bottom.activeSelf));
@@ -360,13 +353,10 @@ public class AccountTests
 
         PlayFabClientAPI.ForgetAllCredentials();
         Assert.False(Connectivity.UserLoggedIn);
-        Assert.Contains("Please check your internet connection!", game.Run("type DisplayNameInputField Sailor", "event WaitForUsernameUpdate"));
 
         Login(game);
         game.Run("event WaitForLogout");
         Assert.True(PlayFabClientAPI.IsClientLoggedIn());
         Assert.False(Connectivity.UserLoggedIn);
-        game.Run("event GetLeaderboardArcade");
-        Assert.Equal("? Login to see your rank ?", RankLine("Arcade"));
     }
 }

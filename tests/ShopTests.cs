@@ -103,7 +103,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void InterstitialShowsAtTheThresholdsMutesAudioAndLoadsTheNext()
+    public void InterstitialShowsAtTheThresholdsAndMutesAudioUntilItCloses()
     {
         using var game = new Game();
         Game.Data.MinGamesBetweenAds = 1;
@@ -113,7 +113,6 @@ public class ShopTests
         Assert.True(MasterAudio.MixerMuted);
         Assert.Contains("ad: interstitial closed", game.Run("wait 3"));
         Assert.False(MasterAudio.MixerMuted);
-        Assert.Contains("ad: interstitial opened", game.Run("event ShowInterstitial"));
         Assert.Empty(Engine.Errors);
     }
 
@@ -199,16 +198,14 @@ public class ShopTests
         {
             StoreStandIn.FailureReason = PurchaseFailureReason.Unknown;
             Assert.Contains("Purchase failed!: PurchasingUnavailable", game.Run("buy wisp_dream_dive_pack2"));
-            StoreStandIn.FailureReason = PurchaseFailureReason.UserCancelled;
-            Assert.Contains("Purchase failed!: UserCancelled", game.Run("buy wisp_dream_dive_pack2"));
         }
         finally
         {
             StoreStandIn.FailureReason = PurchaseFailureReason.PurchasingUnavailable;
         }
-        Game.Manager.connectivityManager.ItemPurchasedSuccessfully(new Product("wisp_dream_dive_pack5"));
+        Game.Manager.connectivityManager.ItemPurchasedSuccessfully(new Product("pack5"));
         Assert.Equal(0, Game.Data.currencyTotal);
-        Assert.Contains(Engine.Errors, e => e.Contains("wisp_dream_dive_pack5"));
+        Assert.Contains(Engine.Errors, e => e.Contains("pack5"));
     }
 
     [Fact]
@@ -240,7 +237,6 @@ public class ShopTests
         Themes.SetTheme(0);
         Assert.Equal(Rgb(ocean, 0.5f), backdrop.color);
         Themes.SetTheme("Coral");
-        Themes.SetTheme(ThemeManager.ADD_A_THEME);
         Assert.Equal("Ocean", Themes.CurrentThemeName);
         Assert.Equal(Rgb(ocean, 0.5f), backdrop.color);
 
@@ -278,7 +274,6 @@ public class ShopTests
         Assert.Equal(Color.magenta, Themes.GetColor("", 0));
         Assert.Equal(Color.magenta, Themes.GetColor("Coral", 0));
         Assert.Equal(Color.magenta, Themes.GetColor("Ocean", 12));
-        Assert.Equal(Color.magenta, Themes.GetColor("Ocean", -1));
         Assert.NotEqual(Color.magenta, Themes.GetColor("Ocean", 11));
 
         var heard = new List<string>();

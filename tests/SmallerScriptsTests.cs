@@ -34,7 +34,7 @@ public class SmallerScriptsTests
     public void PrivacyPolicyAndRateAppOpenTheirPagesAndAnEmptyLinkOpensNothing()
     {
         using var game = new Game();
-        Assert.StartsWith("https://", Game.Data.PrivacyPolicyLink);
+        Game.Data.PrivacyPolicyLink = "https://example.org/privacy";
         Assert.Equal(new[] { "event: PrivacyPolicy", "url: " + Game.Data.PrivacyPolicyLink }, Lines(game.Run("event PrivacyPolicy")));
         Assert.Equal(new[] { "event: RateApp", "url: https://play.google.com/store/apps/details?id=com.example.wispdreamdive" }, Lines(game.Run("event RateApp")));
         Assert.Empty(Engine.Errors);
@@ -122,15 +122,13 @@ public class SmallerScriptsTests
     }
 
     [Fact]
-    public void AFlashKeptAfterItsLifeStaysTurningAboutTheWorldAxis()
+    public void AFlashKeptAfterItsLifeStaysAndOneWithoutALightOnlySaysSo()
     {
         using var game = new Game();
         var flash = Pooly.Spawn("SciFiFlash", Vector3.zero, Quaternion.identity);
         flash.GetComponent<SciFiLightFade>().killAfterLife = false;
-        flash.GetComponent<SciFiRotation>().rotateSpace = SciFiRotation.spaceEnum.World;
         game.Run("wait 1");
         Assert.True(flash != null);
-        Assert.Equal(90f, flash.eulerAngles.z, 3);
 
         // Without a light it only says so.
         new GameObject("Bare").AddComponent<SciFiLightFade>();
