@@ -264,7 +264,7 @@ public class GameplayTests
         Near(-4.75f, big.transform.position.x);
         var next = All<Enemy>().Single(e => e != small);
         Assert.Matches("^FishType[89]A", next.name);
-        Assert.True(Mathf.Abs(next.transform.position.x) > 3f);
+        Assert.True(System.Math.Abs(next.transform.position.x) > 3f);
         Assert.True(small.gameObject.activeSelf);
         Assert.True(small.transform.position.x > -2.5f);
         Assert.Equal(-1f, sprite.localScale.x);

@@ -230,12 +230,12 @@ public class ShopTests
         Assert.Equal(Themes.GetColor("Night", 5), seabed.color);
 
         backdrop.color = Rgb(backdrop.color, 0.5f);
-        seabed.color = Color.black;
+        seabed.color = new Color(0, 0, 0);
         Themes.SetTheme("Night");
         var night = Themes.GetColor("Night", 2);
         Assert.Equal(Rgb(night, 0.5f), backdrop.color);
         Assert.Equal(night, Game.Find<Light>("AmbientLight").color);
-        Assert.Equal(Color.black, seabed.color);
+        Assert.Equal(new Color(0, 0, 0), seabed.color);
 
         Themes.SetTheme(0);
         Assert.Equal(Rgb(ocean, 0.5f), backdrop.color);
@@ -291,7 +291,7 @@ public class ShopTests
         Assert.Equal(new[] { "Night", "Ocean" }, heard);
 
         var palette = Themes.GetTheme("Ocean").Palette;
-        Themes.AddTheme("Ocean", new List<Color> { Color.black });
+        Themes.AddTheme("Ocean", new List<Color> { new Color(0, 0, 0) });
         Assert.Equal(2, Themes.Themes.Count);
         Assert.Same(palette, Themes.GetTheme("Ocean").Palette);
         Themes.AddTheme("Coral");

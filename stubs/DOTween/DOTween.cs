@@ -1,7 +1,7 @@
 // Stand-in for DOTween (DG.Tweening), the tweening package: float tweens and shortcuts for Transform,
 // RectTransform, Rigidbody2D and a tween's own timeScale, with delay, speed-based durations, relative
 // ends, loops (Restart, Yoyo, Incremental), punches, ids and callbacks. Playing tweens are ticked once a
-// frame by a script on a "[DOTween]" object made on first need. Eases are stored, but every tween is linear.
+// frame by a script on a "[DOTween]" object made on first need. Eases are taken, but every tween is linear.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,8 +12,8 @@ namespace DG.Tweening
 
     public enum LoopType { Restart, Yoyo, Incremental }
 
-    /// <summary>The engine's frame is a fixed step, so Normal, Late, Fixed and Manual all tick once a frame.</summary>
-    public enum UpdateType { Normal, Late, Fixed, Manual }
+    /// <summary>The engine's frame is a fixed step, so Normal, Late and Fixed all tick once a frame.</summary>
+    public enum UpdateType { Normal, Late, Fixed }
 
     public delegate void TweenCallback();
 
@@ -21,9 +21,6 @@ namespace DG.Tweening
     public abstract class Tween
     {
         public float timeScale = 1f;
-        internal Ease ease = Ease.OutQuad;
-        internal AnimationCurve curve;
-        internal UpdateType updateType;
         internal bool independent, relative, speedBased, playing, started, dead;
         internal float delay, duration, elapsed;
         internal int loops = 1, loopsDone;
@@ -50,7 +47,7 @@ namespace DG.Tweening
 
         internal void Tick(float dt)
         {
-            if (TargetLost) { Kill(false); return; }
+            if (TargetLost) { Kill(); return; }
             if (!started)
             {
                 delay -= dt;
@@ -85,19 +82,10 @@ namespace DG.Tweening
             DOTween.Remove(this);
         }
 
-        /// <summary>Stops at once; with complete, first jumps to the final value and calls OnComplete.</summary>
-        internal void Kill(bool complete)
+        /// <summary>Stops at once, where it is, without calling OnComplete.</summary>
+        internal void Kill()
         {
-            if (dead) return;
-            complete &= !TargetLost;
-            if (complete)
-            {
-                if (!started) { started = true; Begin(); }
-                if (loops > 0) loopsDone = loops - 1;
-                Apply(Along(1f));
-            }
-            End();
-            if (complete) onComplete?.Invoke();
+            if (!dead) End();
         }
     }
 
@@ -170,20 +158,16 @@ namespace DG.Tweening
         public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration) =>
             new Tweener(null, () => new Vector3(getter(), 0f, 0f), v => setter(v.x), new Vector3(endValue, 0f, 0f), duration);
 
-        /// <summary>Kills every tween whose id equals the given one; returns how many.</summary>
-        public static int Kill(object id, bool complete = false)
+        /// <summary>Kills every tween whose id equals the given one.</summary>
+        public static void Kill(object id)
         {
-            var found = tweens.FindAll(t => t.id != null && t.id.Equals(id));
-            foreach (var t in found) t.Kill(complete);
-            return found.Count;
+            foreach (var t in tweens.FindAll(t => t.id != null && t.id.Equals(id))) t.Kill();
         }
 
-        public static int KillAll(bool complete = false)
+        public static void KillAll()
         {
-            var all = tweens.ToArray();
-            foreach (var t in all) t.Kill(complete);
+            foreach (var t in tweens.ToArray()) t.Kill();
             tweens.Clear();
-            return all.Length;
         }
 
         internal static void Add(Tween t)
@@ -197,7 +181,7 @@ namespace DG.Tweening
         internal static void Play(Tween t)
         {
             if (t.dead) return;
-            if (Engine.IsQuitting) { t.Kill(false); return; }
+            if (Engine.IsQuitting) { t.Kill(); return; }
             t.playing = true;
             if (ticker == null) ticker = new GameObject("[DOTween]").AddComponent<Ticker>();
         }
@@ -226,8 +210,8 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) { t.ease = ease; t.curve = null; } return t; }
-        public static T SetEase<T>(this T t, AnimationCurve curve) where T : Tween { if (t != null) t.curve = curve; return t; }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween => t;
+        public static T SetEase<T>(this T t, AnimationCurve curve) where T : Tween => t;
         public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null && !t.started) t.delay = delay; return t; }
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { if (t != null && !t.started) t.relative = isRelative; return t; }
         public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { if (t != null && !t.started) t.speedBased = isSpeedBased; return t; }
@@ -237,7 +221,6 @@ namespace DG.Tweening
         public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
         {
             if (t == null) return t;
-            t.updateType = updateType;
             t.independent = isIndependentUpdate;
             return t;
         }
@@ -261,7 +244,7 @@ namespace DG.Tweening
             return t;
         }
 
-        public static void Kill(this Tween t, bool complete = false) => t?.Kill(complete);
+        public static void Kill(this Tween t) => t?.Kill();
 
         public static void TogglePause(this Tween t)
         {
@@ -299,7 +282,7 @@ namespace DG.Tweening
             new Tweener(t, () => t.localScale, v => t.localScale = v, punch, duration) { punch = true, vibrato = vibrato, elasticity = Mathf.Clamp01(elasticity) };
 
         public static Tweener DOPunchPosition(this Transform t, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false) =>
-            new Tweener(t, () => t.position, v => t.position = snapping ? new Vector3((float)Math.Round(v.x), (float)Math.Round(v.y), (float)Math.Round(v.z)) : v, punch, duration)
+            new Tweener(t, () => t.position, v => t.position = v, punch, duration)
             { punch = true, vibrato = vibrato, elasticity = Mathf.Clamp01(elasticity) };
 
         public static Tweener DOMove(this Rigidbody2D body, Vector2 endValue, float duration) =>

@@ -10,7 +10,7 @@ namespace DoozyUI
 {
     public class UIButton : MonoBehaviour
     {
-        public enum ButtonActionType { OnClick, OnPointerEnter, OnPointerExit, OnPointerDown, OnPointerUp, OnDoubleClick, OnLongClick }
+        public enum ButtonActionType { OnClick }
 
         public List<string> onClickGameEvents = new List<string>();
 

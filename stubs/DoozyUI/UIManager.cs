@@ -1,5 +1,5 @@
 // Stand-in for DoozyUI's UIManager (DoozyUI): game events sent to the scene's GameEventListeners,
-// notifications (printed and kept), and the master canvas.
+// notifications (printed), and the master canvas.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,9 +13,6 @@ namespace DoozyUI
         public const string MasterCanvasName = "MasterCanvas";
 
         internal static readonly List<GameEventListener> listeners = new List<GameEventListener>();
-
-        /// <summary>The last notification shown, as "TITLE: MESSAGE"; null before any.</summary>
-        public static string LastNotification { get; private set; }
 
         static UIManager()
         {
@@ -31,28 +28,19 @@ namespace DoozyUI
 
         public static void ShowNotification(string prefabName, float duration, bool addToQueue, string title, string message)
         {
-            LastNotification = title + ": " + message;
-            Console.WriteLine("notification: " + LastNotification);
+            Console.WriteLine("notification: " + title + ": " + message);
         }
 
-        /// <summary>The scene's master canvas; made (1080x1920) when missing and asked to.</summary>
-        public static UICanvas GetMasterCanvas(bool createIfMissing = true)
-        {
-            var canvas = Engine.Objects().OrderByDescending(g => g.activeInHierarchy)
+        /// <summary>The scene's master canvas, which the scene always has; nothing is made when missing.</summary>
+        public static UICanvas GetMasterCanvas(bool createIfMissing = true) =>
+            Engine.Objects().OrderByDescending(g => g.activeInHierarchy)
                 .SelectMany(g => g.GetComponents<UICanvas>()).FirstOrDefault(c => c.IsMasterCanvas);
-            if (canvas != null || !createIfMissing) return canvas;
-            var g = new GameObject(MasterCanvasName, typeof(RectTransform));
-            ((RectTransform)g.transform).sizeDelta = new Vector2(1080, 1920);
-            return g.AddComponent<UICanvas>();
-        }
     }
 
     public class UICanvas : MonoBehaviour
     {
-        /// <summary>Empty means the object's name; "MasterCanvas" marks the master canvas.</summary>
-        public string canvasName = string.Empty;
-
-        public bool IsMasterCanvas => (string.IsNullOrEmpty(canvasName) ? name : canvasName) == UIManager.MasterCanvasName;
+        /// <summary>The object's name, "MasterCanvas", marks the master canvas.</summary>
+        public bool IsMasterCanvas => name == UIManager.MasterCanvasName;
         public RectTransform RectTransform => transform as RectTransform;
     }
 

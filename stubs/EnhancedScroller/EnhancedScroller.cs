@@ -23,7 +23,7 @@ namespace EnhancedUI.EnhancedScroller
 
     public class EnhancedScroller : MonoBehaviour
     {
-        public enum TweenType { immediate, linear, spring, easeInQuad, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInBack, easeOutBack, easeInOutBack }
+        public enum TweenType { easeInOutBack }
 
         public IEnhancedScrollerDelegate Delegate { get; set; }
 
@@ -72,7 +72,7 @@ namespace EnhancedUI.EnhancedScroller
 
         /// <summary>Scrolls straight to the data index; the tween is not played, jumpComplete is called at once.</summary>
         public void JumpToDataIndex(int dataIndex, float scrollerOffset = 0f, float cellOffset = 0f, bool useSpacing = true,
-            TweenType tweenType = TweenType.immediate, float tweenTime = 0f, Action jumpComplete = null)
+            TweenType tweenType = TweenType.easeInOutBack, float tweenTime = 0f, Action jumpComplete = null)
         {
             int count = cells.Count;
             NormalizedScrollPosition = count > 1 ? dataIndex / (float)(count - 1) : 0f;
@@ -87,11 +87,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public int Count => items.Count;
 
-        public T this[int index]
-        {
-            get => items[index];
-            set => items[index] = value;
-        }
+        public T this[int index] => items[index];
 
         public void Add(T item) => items.Add(item);
         public void RemoveAt(int index) => items.RemoveAt(index);

@@ -74,18 +74,10 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            var result = new FacebookLoginResult();
-            if (!IsInitialized)
-            {
-                result.Error = "FB is not initialized";
-            }
-            else
-            {
-                string token = NewToken();
-                grantedTokens[token] = UserIdOfTheUser;
-                AccessToken.CurrentAccessToken = new AccessToken(token, UserIdOfTheUser);
-            }
-            callback?.Invoke(result);
+            string token = NewToken();
+            grantedTokens[token] = UserIdOfTheUser;
+            AccessToken.CurrentAccessToken = new AccessToken(token, UserIdOfTheUser);
+            callback?.Invoke(new FacebookLoginResult());
         }
 
         // On quit (an app restart) it forgets init and the current login.

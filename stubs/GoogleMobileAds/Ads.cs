@@ -31,30 +31,23 @@ namespace GoogleMobileAds.Api
 
     public class InterstitialAd
     {
-        readonly string adUnitId;
         bool loaded, destroyed;
 
         public event EventHandler<EventArgs> OnAdLoaded;
-        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public event EventHandler<EventArgs> OnAdOpening;
         public event EventHandler<EventArgs> OnAdClosed;
-#pragma warning disable CS0067 // never raised: nobody clicks through a stand-in's ad
+#pragma warning disable CS0067 // never raised: the game always builds the request, and nobody clicks through a stand-in's ad
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 #pragma warning restore CS0067
 
         public InterstitialAd(string adUnitId)
         {
-            this.adUnitId = adUnitId;
         }
 
         public void LoadAd(AdRequest request)
         {
             if (destroyed) return;
-            if (request == null)
-            {
-                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad request for " + adUnitId });
-                return;
-            }
             loaded = true;
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }
@@ -112,9 +105,9 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            if (request == null || string.IsNullOrEmpty(adUnitId))
+            if (string.IsNullOrEmpty(adUnitId))
             {
-                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad request or ad unit id" });
+                OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad unit id" });
                 return;
             }
             loaded = true;

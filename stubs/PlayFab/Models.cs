@@ -1,21 +1,17 @@
 // Stand-in for the PlayFab client SDK's request and result types (PlayFab.ClientModels,
 // PlayFab.ServerModels): plain data classes filled in by the in-memory server in PlayFabClientAPI.cs.
-using System;
 using System.Collections.Generic;
 
 namespace PlayFab.ClientModels
 {
     public enum UserDataPermission
     {
-        Private,
-        Public
+        Private
     }
 
     public class UserDataRecord
     {
         public string Value;
-        public DateTime LastUpdated;
-        public UserDataPermission? Permission;
     }
 
     public class UpdateUserDataRequest

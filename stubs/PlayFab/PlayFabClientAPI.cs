@@ -111,12 +111,12 @@ namespace PlayFab
             sessionPlayFabId = null;
         }
 
-        public static void RegisterPlayFabUser(RegisterPlayFabUserRequest request, Action<RegisterPlayFabUserResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void RegisterPlayFabUser(RegisterPlayFabUserRequest request, Action<RegisterPlayFabUserResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                string email = request?.Email;
-                string password = request?.Password;
+                string email = request.Email;
+                string password = request.Password;
                 if (!LooksLikeEmail(email))
                 {
                     throw new PlayFabFailure("Invalid email address");
@@ -137,11 +137,11 @@ namespace PlayFab
             });
         }
 
-        public static void LoginWithEmailAddress(LoginWithEmailAddressRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void LoginWithEmailAddress(LoginWithEmailAddressRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                var account = request?.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
+                var account = request.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
                 if (account == null || account.Password != request.Password)
                 {
                     throw new PlayFabFailure("Invalid email address or password");
@@ -150,12 +150,12 @@ namespace PlayFab
             });
         }
 
-        public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
                 string facebookUserId;
-                if (!FB.TryGetUserId(request?.AccessToken, out facebookUserId))
+                if (!FB.TryGetUserId(request.AccessToken, out facebookUserId))
                 {
                     throw new PlayFabFailure("Invalid Facebook token");
                 }
@@ -173,11 +173,11 @@ namespace PlayFab
             });
         }
 
-        public static void SendAccountRecoveryEmail(SendAccountRecoveryEmailRequest request, Action<SendAccountRecoveryEmailResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void SendAccountRecoveryEmail(SendAccountRecoveryEmailRequest request, Action<SendAccountRecoveryEmailResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                var account = request?.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
+                var account = request.Email == null ? null : PlayFabServerStandIn.ByEmail(request.Email);
                 if (account == null)
                 {
                     throw new PlayFabFailure("Invalid email address");
@@ -192,41 +192,35 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, true, () =>
             {
                 var account = Session();
-                var now = DateTime.UtcNow;
-                if (request?.Data != null)
+                if (request.Data != null)
                 {
                     foreach (var pair in request.Data)
                     {
-                        account.Data[pair.Key] = new UserDataRecord
-                        {
-                            Value = pair.Value,
-                            LastUpdated = now,
-                            Permission = request.Permission ?? UserDataPermission.Private
-                        };
+                        account.Data[pair.Key] = new UserDataRecord { Value = pair.Value };
                     }
                 }
                 return new UpdateUserDataResult();
             });
         }
 
-        public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
                 var data = new Dictionary<string, UserDataRecord>();
                 foreach (var pair in Session().Data)
                 {
-                    data[pair.Key] = new UserDataRecord { Value = pair.Value.Value, LastUpdated = pair.Value.LastUpdated, Permission = pair.Value.Permission };
+                    data[pair.Key] = new UserDataRecord { Value = pair.Value.Value };
                 }
                 return new GetUserDataResult { Data = data };
             });
         }
 
-        public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                string name = request?.DisplayName;
+                string name = request.DisplayName;
                 if (name == null || name.Length < 3 || name.Length > 25)
                 {
                     throw new PlayFabFailure("Display name must be between 3 and 25 characters.");
@@ -236,11 +230,11 @@ namespace PlayFab
             });
         }
 
-        public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                if (request?.Statistics == null || request.Statistics.Count == 0 || request.Statistics.Any(s => string.IsNullOrEmpty(s?.StatisticName)))
+                if (request.Statistics == null || request.Statistics.Count == 0 || request.Statistics.Any(s => string.IsNullOrEmpty(s?.StatisticName)))
                 {
                     throw new PlayFabFailure("Invalid input parameters");
                 }
@@ -253,31 +247,31 @@ namespace PlayFab
             });
         }
 
-        public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, true, () =>
             {
-                string name = request?.StatisticName;
+                string name = request.StatisticName;
                 var account = Session();
                 var ranking = PlayFabServerStandIn.Ranking(name);
                 if (!ranking.Contains(account))
                 {
                     ranking.Add(account);
                 }
-                int count = Math.Clamp(request?.MaxResultsCount ?? 10, 1, 100);
+                int count = Math.Clamp(request.MaxResultsCount ?? 10, 1, 100);
                 int start = Math.Max(0, ranking.IndexOf(account) - (count - 1) / 2);
                 start = Math.Max(0, Math.Min(start, ranking.Count - count));
                 return new GetLeaderboardAroundPlayerResult { Leaderboard = Entries(ranking, name, start, count) };
             });
         }
 
-        public static void GetLeaderboard(GetLeaderboardRequest request, Action<GetLeaderboardResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        public static void GetLeaderboard(GetLeaderboardRequest request, Action<GetLeaderboardResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, false, () =>
             {
-                string name = request?.StatisticName;
-                int start = Math.Max(0, request?.StartPosition ?? 0);
-                int count = Math.Clamp(request?.MaxResultsCount ?? 10, 1, 100);
+                string name = request.StatisticName;
+                int start = Math.Max(0, request.StartPosition);
+                int count = Math.Clamp(request.MaxResultsCount ?? 10, 1, 100);
                 return new GetLeaderboardResult { Leaderboard = Entries(PlayFabServerStandIn.Ranking(name), name, start, count) };
             });
         }

@@ -37,12 +37,6 @@ public static class PlayerPrefsElite
     public static int GetInt(string key, int defaultValue = 0) => PlayerPrefs.GetInt(key, defaultValue);
     public static bool VerifyInt(string key) => Verify("int", key, Text(PlayerPrefs.GetInt(key)));
 
-    public static void SetFloat(string key, float value)
-    {
-        PlayerPrefs.SetFloat(key, value);
-        Sign("float", key, Text(value));
-    }
-
     public static float GetFloat(string key, float defaultValue = 0f) => PlayerPrefs.GetFloat(key, defaultValue);
     public static bool VerifyFloat(string key) => Verify("float", key, Text(PlayerPrefs.GetFloat(key)));
 

@@ -24,9 +24,6 @@ namespace UnityEngine.Events
             if (i >= 0) listeners.RemoveAt(i);
         }
 
-        public void RemoveAllListeners() => listeners.Clear();
-        public int GetListenerCount() => listeners.Count;
-
         protected void Call(params object[] args)
         {
             foreach (var l in listeners.ToList())

@@ -174,7 +174,7 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys { get => (GradientColorKey[])keys.Clone(); set => keys = (GradientColorKey[])value.Clone(); }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
     public class GUIStyleState
     {
@@ -197,7 +197,6 @@ namespace UnityEngine
         public static void QueueClick(string text) => queued.Add(text);
 
         public static bool Button(Rect position, string text) => clicked.Contains(text);
-        public static void Label(Rect position, string text) => Labels.Add(text);
         public static void Label(Rect position, string text, GUIStyle style) => Labels.Add(text);
 
         internal static void BeginFrame()

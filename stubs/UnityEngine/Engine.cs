@@ -262,7 +262,7 @@ namespace UnityEngine
     }
 
     public enum KeyCode { None, Space, Return, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, A, D, S, W }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began }
     public struct Touch { public TouchPhase phase; }
 
     /// <summary>Taps and key presses queued by the host reach the scripts in the next frame.</summary>
