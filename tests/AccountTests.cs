@@ -215,6 +215,11 @@ public class AccountTests
         Assert.Contains("notification: Update failed!: New name must have at least 3 characters!", output);
         Assert.Contains("event: Failure", output);
         Assert.Equal("Sailor", Game.Find<InputField>("DisplayNameInputField").text);
+
+        output = game.Run("type DisplayNameInputField " + new string('A', 26), "event WaitForUsernameUpdate");
+        Assert.Contains("notification: Update failed!: Display name must be between 3 and 25 characters.", output);
+        Assert.Contains("event: Failure", output);
+        Assert.Equal("Sailor", Game.Find<InputField>("DisplayNameInputField").text);
     }
 
     [Fact]
