@@ -22,9 +22,14 @@ public class AdManager : MonoBehaviour
 	
 	void Awake ()
     {
-        // Awake always picks the Android unit IDs; the iOS fields are never read here.
+        // iOS builds use the iOS unit IDs, every other build the Android ones.
+#if UNITY_IOS
+        interstitialID = iosInterstitialID;
+        rewardedVideoID = iosRewardedVideoID;
+#else
         interstitialID = androidIntersitialID;
         rewardedVideoID = androidRewardedVideoID;
+#endif
     }
 
     void Start ()
@@ -63,11 +68,22 @@ public class AdManager : MonoBehaviour
 
     void OnDestroy ()
     {
-        // Only the interstitial is destroyed; the rewarded video object is a shared instance and
-        // is left alone.
+        // Only the interstitial is destroyed; the rewarded video object is a shared instance, so
+        // only this manager's handlers are taken off it.
         if (interstitialAd != null)
         {
             interstitialAd.Destroy();
+        }
+
+        if (rewardedVideoAd != null)
+        {
+            this.rewardedVideoAd.OnAdLoaded -= RewardedVideoAd_OnAdLoaded;
+            this.rewardedVideoAd.OnAdFailedToLoad -= RewardedVideoAd_OnAdFailedToLoad;
+            this.rewardedVideoAd.OnAdOpening -= RewardedVideoAd_OnAdOpening;
+            this.rewardedVideoAd.OnAdStarted -= RewardedVideoAd_OnAdStarted;
+            this.rewardedVideoAd.OnAdRewarded -= RewardedVideoAd_OnAdRewarded;
+            this.rewardedVideoAd.OnAdClosed -= RewardedVideoAd_OnAdClosed;
+            this.rewardedVideoAd.OnAdLeavingApplication -= RewardedVideoAd_OnAdLeavingApplication;
         }
     }
 

@@ -89,8 +89,13 @@ public class CoinScript : MonoBehaviour
             return;
         }
 
-        // The pickup only hides the sprite and swaps effects. The coin stays spawned and does
-        // nothing to stop a second hit.
+        // A hidden sprite means the coin was already picked up; spawn and despawn show it again.
+        if (!TargetSprite.activeSelf)
+        {
+            return;
+        }
+
+        // The pickup only hides the sprite and swaps effects; the coin stays spawned.
         TargetSprite.SetActive(false);
         NormalEffect.Stop(true, ParticleSystemStopBehavior.StopEmitting);
         PickupEffect.Play(true);

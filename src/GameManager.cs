@@ -99,6 +99,7 @@ public class GameManager
 		if ( this != Instance )
 		{
 			Destroy ( this );
+			return;
 		}
 
 		gameState = GameState.Initializing;

@@ -190,6 +190,8 @@ public class ItemShopManager : MonoBehaviour, IEnhancedScrollerDelegate
     {
         // Defaults to the last index, so if no item matches, the scroller jumps to the end.
         int scrollerIndex = ItemShopData.Count - 1;
+        // The item selected before, selected again if a purchase fails.
+        int previousIndex = -1;
         for (int i = 0; i < ItemShopData.Count; i++)
         {
             if (ItemShopData[i].itemName.Equals(itemName))
@@ -207,8 +209,12 @@ public class ItemShopManager : MonoBehaviour, IEnhancedScrollerDelegate
                     else
                     {
                         UIManager.SendGameEvent("CoinShop");
-                        // Returning here leaves items after this index unchanged, although earlier
-                        // ones were already deselected.
+                        // Earlier items were already deselected, so the one selected before gets
+                        // its selection back; items after this index are unchanged.
+                        if (previousIndex != -1)
+                        {
+                            ItemShopData[previousIndex].isSelected = true;
+                        }
                         return false;
                     }
                 }
@@ -220,12 +226,16 @@ public class ItemShopManager : MonoBehaviour, IEnhancedScrollerDelegate
             }
             else
             {
+                if (ItemShopData[i].isSelected)
+                {
+                    previousIndex = i;
+                }
                 ItemShopData[i].isSelected = false;
             }
         }
         // Normalised scroll position, e.g. index 2 of 5 items gives 2/4 = 0.5; with a single item
-        // the divisor is zero.
-        Scroller.ReloadData((float)scrollerIndex /(float)(ItemShopData.Count-1));
+        // the divisor is kept at 1.
+        Scroller.ReloadData((float)scrollerIndex /Mathf.Max(1f, ItemShopData.Count-1));
         return true;
     }
 

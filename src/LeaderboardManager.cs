@@ -34,10 +34,10 @@ public class LeaderboardManager : MonoBehaviour, IEnhancedScrollerDelegate
     public Text arcadePlayerScore;
 
     /// <summary>
-    /// Both scrollers share this one list, so whichever leaderboard was updated last supplies the
-    /// data to both.
+    /// The arcade scroller's list; the classic scroller keeps its own in m_classicData.
     /// </summary>
     private SmallList<Data> m_data = new SmallList<Data>();
+    private SmallList<Data> m_classicData = new SmallList<Data>();
 
     public float cellViewHeight = 32f;
 
@@ -82,11 +82,11 @@ public class LeaderboardManager : MonoBehaviour, IEnhancedScrollerDelegate
 
     public void UpdateLeaderboardClassic(List<PlayFab.ServerModels.PlayerLeaderboardEntry> Leaderboard)
     {
-        m_data = new SmallList<Data>();
+        m_classicData = new SmallList<Data>();
 
         for (int i = 0; i < Leaderboard.Count; i++)
         {
-            m_data.Add(new Data
+            m_classicData.Add(new Data
             {
                 rank = i + 1,
                 displayName = Leaderboard[i].DisplayName != null ? Leaderboard[i].DisplayName : string.Empty,
@@ -98,7 +98,7 @@ public class LeaderboardManager : MonoBehaviour, IEnhancedScrollerDelegate
     #region IEnhancedScrollerDelegate
     public int GetNumberOfCells(EnhancedScroller scroller)
     {
-        return m_data.Count;
+        return (scroller == classicScroller ? m_classicData : m_data).Count;
     }
 
     public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
@@ -111,7 +111,7 @@ public class LeaderboardManager : MonoBehaviour, IEnhancedScrollerDelegate
         // Each scroller builds its cells from its own prefab.
         LeaderboardCellView cellView = scroller.GetCellView(scroller == classicScroller ? classicCellViewPrefab : arcadeCellViewPrefab) as LeaderboardCellView;
         cellView.name = "Cell " + dataIndex.ToString();
-        cellView.SetData(m_data[dataIndex]);
+        cellView.SetData((scroller == classicScroller ? m_classicData : m_data)[dataIndex]);
         return cellView;
     }
     #endregion

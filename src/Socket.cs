@@ -279,7 +279,10 @@ public class Socket : MonoBehaviour
                 onApproachEffect.Play();
                 occupiedEffect.Stop();
 
-                MasterAudio.PlaySoundAndForget("PrepareLaunchWisp");
+                if (playSound)
+                {
+                    MasterAudio.PlaySoundAndForget("PrepareLaunchWisp");
+                }
                 break;
 
             default:

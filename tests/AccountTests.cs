@@ -288,6 +288,8 @@ public class AccountTests
         Assert.Equal(new[] { "Cell 0: 1 Ann 8", "Cell 1: 2 Mia 4", "Cell 2: 3 Bob 2" }, Cells("ClassicScroller"));
         Assert.Equal("? Login to see your rank ?", RankLine("Classic"));
         Assert.Equal("Level", Engine.Find("ClassicScroller").GetComponentInChildren<LeaderboardCellView>().ScoreText.name);
+        Game.Find<EnhancedScroller>("ArcadeScroller").ReloadData();
+        Assert.Equal(new[] { "Cell 0: 1 Ann 30", "Cell 1: 2 Mia 9", "Cell 2: 3 Bob 5" }, Cells("ArcadeScroller"));
         Assert.Empty(Engine.Errors);
     }
 

@@ -162,6 +162,15 @@ public class ShopTests
         Assert.Equal(17, PPEHelper.ReadInt("currencytotal"));
         Assert.True(Game.Data.AdAvailableEffect.activeSelf);
         Assert.False(MasterAudio.MixerMuted);
+
+        // A manager made again after the old one is destroyed pays once.
+        var old = Game.Manager.adManager;
+        UnityEngine.Object.Destroy(old);
+        var fresh = old.gameObject.AddComponent<AdManager>();
+        game.Run("wait 0.1");
+        Assert.True(fresh.ShowRewardedVideoAd());
+        game.Run("wait 3");
+        Assert.Equal(27, Game.Data.currencyTotal);
         Assert.Empty(Engine.Errors);
     }
 
@@ -265,6 +274,9 @@ public class ShopTests
         Assert.True(shop.SelectItem("Azure"));
         Assert.Equal(new[] { 0 }, Enumerable.Range(0, 8).Where(i => Cell(i).SelectedBackground.activeSelf));
         Assert.Equal(10, Game.Data.currencyTotal);
+
+        Assert.False(shop.SelectItem("Rose"));
+        Assert.True(shop.GetItem("Azure").isSelected);
     }
 
     [Fact]
