@@ -480,7 +480,7 @@ public class GameplayManager : MonoBehaviour
 
     void LaunchWisp()
     {
-        wisp.transform.DOMoveY(10, .6f).SetDelay(0.8f).SetRelative(true).SetEase(Ease.InCirc).Play();
+        wisp.transform.DOMoveY(10, Wisp.LAUNCH_SPEED).SetDelay(Wisp.LAUNCH_DELAY).SetRelative(true).SetEase(Ease.InCirc).Play();
     }
 
     public void GameOver()

@@ -363,7 +363,7 @@ public class Socket : MonoBehaviour
     /// </summary>
     private System.Collections.IEnumerator LaunchWisp()
     {
-        yield return new WaitForSecondsRealtime(0.8f);
+        yield return new WaitForSecondsRealtime(Wisp.LAUNCH_DELAY);
 
         if (availableEffect != null)
         {
