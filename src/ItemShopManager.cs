@@ -235,7 +235,7 @@ public class ItemShopManager : MonoBehaviour, IEnhancedScrollerDelegate
         }
         // Normalised scroll position, e.g. index 2 of 5 items gives 2/4 = 0.5; with a single item
         // the divisor is kept at 1.
-        Scroller.ReloadData((float)scrollerIndex /Mathf.Max(1f, ItemShopData.Count-1));
+        Scroller.ReloadData(scrollerIndex /Mathf.Max(1f, ItemShopData.Count-1));
         return true;
     }
 

@@ -414,7 +414,7 @@ public class Socket : MonoBehaviour
         // repositioned.
         EzDataManager.Instance.PickupPearl.gameObject.SetActive(false);
         yield return new WaitForSecondsRealtime(0f);
-        var canvasRect = UIManager.GetMasterCanvas(true).RectTransform as RectTransform;
+        var canvasRect = UIManager.GetMasterCanvas(true).RectTransform;
 
         Vector2 ViewportPosition = Camera.main.WorldToViewportPoint(coin.transform.position);
         // Maps viewport 0..1 to canvas coordinates centred on 0; e.g. viewport x 0.75 on a
